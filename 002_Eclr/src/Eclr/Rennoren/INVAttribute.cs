@@ -1,0 +1,14 @@
+using System;
+using Eclr.Rennoren;
+
+namespace Eclr.Rennoren
+{
+    [PlcVisibleAttribute(true)]
+    [PragmaUsageAttribute(PragmaTargets.Variables, Hidden = true)]
+    public class INVAttribute : Attribute
+    {
+        public INVAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using Eclr.Rennoren;
+
+namespace Eclr.Rennoren
+{
+    [PlcVisibleAttribute(true)]
+    [PragmaUsageAttribute(PragmaTargets.Variables, Hidden = true)]
+    public class InstrumentRangeAttribute : Attribute
+    {
+        private float minRange;
+        private float maxRange;
+
+        public float MinRange
+        {
+            get
+            {
+                return this.minRange;
+            }
+        }
+
+        public float MaxRange
+        {
+            get
+            {
+                return this.maxRange;
+            }
+        }
+
+        public InstrumentRangeAttribute(float minRange, float maxRange)
+        {
+            this.minRange = minRange;
+            this.maxRange = maxRange;
+        }
+    }
+}
