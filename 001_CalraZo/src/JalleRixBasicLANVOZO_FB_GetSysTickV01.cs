@@ -81,7 +81,7 @@ namespace CalraZo
             if (OUT_LUDI_PlcSysTickCntMilliseconds < LUDI_MsSysTickCnt_Last)
             {
                 OUT_LUDI_CntOverflow2++;
-                OUT_LUDI_DifferenceMilliseconds = OUT_LUDI_PlcSysTickCntMilliseconds + (uint.MaxValue-LUDI_MsSysTickCnt_Last);
+                OUT_LUDI_DifferenceMilliseconds = OUT_LUDI_PlcSysTickCntMilliseconds + (uint.MaxValue-LUDI_MsSysTickCnt_Last) + 1;
             }
             else
                 OUT_LUDI_DifferenceMilliseconds = OUT_LUDI_PlcSysTickCntMilliseconds - LUDI_MsSysTickCnt_Last;

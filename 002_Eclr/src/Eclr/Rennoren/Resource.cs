@@ -9,10 +9,10 @@ namespace Eclr.Rennoren
     public static partial class Resource
     {
         /// <summary>
-        /// Indexed directly by system event number; the extra slot lets SYS_EVT_LIMIT itself be a
-        /// valid index.
+        /// Indexed directly by system event number; the extra slot lets ClrOut, the highest
+        /// number, itself be a valid index.
         /// </summary>
-        internal static Event[] SysEvtLst = new Event[(int)SysEvent.SYS_EVT_LIMIT + 1];
+        internal static Event[] SysEvtLst = new Event[(int)SystemEvents.ClrOut + 1];
         private static ThreadStart StartEvent;
 
         public static uint Tm2MaxLoadCalc;
@@ -70,7 +70,7 @@ namespace Eclr.Rennoren
             e.Name = eventName;
             e.EventProcess = eventDelegate;
             // Replaces any earlier subscriber for the same event; there is no range check, so a
-            // number beyond SYS_EVT_LIMIT throws.
+            // number beyond ClrOut throws.
             SysEvtLst[sysEvent] = e;
             return e;
         }
@@ -107,6 +107,9 @@ namespace Eclr.Rennoren
             // init cores counter data
             cpuLoadCounters = new uint[tmp];
             cpuFlags = new bool[tmp];
+
+            // publishes ProjectSign and IsProjectCompareDataAvailable before the tasks start
+            M1_5.projectInfo = new ProjectInfo();
 
             // start
             for (Task t = Task.Anchor; t != null; t = t.Next)
@@ -248,6 +251,42 @@ namespace Eclr.Rennoren
 
             // State becomes 3 last; AnnounceService still runs callbacks directly until then.
             state = 3;
+        }
+
+        /// <summary>
+        /// One pass of the scheduler loop: the time since the last pass moves the clock pulses,
+        /// starts the tasks that are due and counts the watchdogs of the active ones down.
+        /// </summary>
+        internal static void Schedule()
+        {
+            uint now = Environment.GetMicroTickCount();
+            // Unsigned subtraction stays right across a wrap of the microsecond counter.
+            uint elapsed = now - LastTime;
+            LastTime = now;
+
+            // Stop sets state 2, and Halt clears modeRUN but leaves state 3.
+            if (state != 3 || M1_1.m1_1.modeRUN == 0)
+                return;
+
+            ClockPulse.Maintain(elapsed);
+            for (Task t = Task.Anchor; t != null; t = t.Next)
+            {
+                t.periodRemain -= (int)elapsed;
+                if (t.Active)
+                {
+                    t.watchdogRemain -= (int)elapsed;
+                    if (t.watchdogRemain <= 0)
+                    {
+                        t.WatchdogElapsed();
+                        AbortProcess((int)SystemEvents.WatchDogExceeded);
+                        return;
+                    }
+                }
+                else if (t.periodRemain <= 0)
+                {
+                    t.Invoke();
+                }
+            }
         }
 
         public static uint GetTimeStamp()

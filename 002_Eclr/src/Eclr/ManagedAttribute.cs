@@ -1,0 +1,11 @@
+using System;
+
+namespace Eclr
+{
+    /// <summary>
+    /// Marks a type or method that stays managed code on the controller.
+    /// </summary>
+    public class ManagedAttribute : Attribute
+    {
+    }
+}
