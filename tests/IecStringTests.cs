@@ -126,8 +126,8 @@ namespace Eclr.Tests
             e.s.ToString('E', 1234.5, 12, 3);
             Assert.Equal("   1.234E+03", e.ToString());
             IecString80 i = new IecString80("");
-            i.s.ToString('e', double.NegativeInfinity);
-            Assert.Equal("-inf", i.ToString());
+            i.s.ToString('E', double.NegativeInfinity);
+            Assert.Equal("-INF", i.ToString());
         }
 
         [Fact]

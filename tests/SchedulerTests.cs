@@ -84,6 +84,7 @@ namespace Eclr.Tests
             WaitIdle(t);
             Assert.Equal(1, runs);
             Pass(2000);
+            WaitIdle(t);
             Assert.Equal(1, runs);
             Pass(3000);
             WaitIdle(t);
@@ -94,6 +95,7 @@ namespace Eclr.Tests
 
             Export("Halt");
             Pass(10000);
+            WaitIdle(t);
             Assert.Equal(2, runs);
             Resource.Run();
             Pass(10000);
@@ -102,6 +104,7 @@ namespace Eclr.Tests
 
             Export("Stop");
             Pass(10000);
+            WaitIdle(t);
             Assert.Equal(3, runs);
             Resource.Run();
             Pass(10000);
@@ -129,7 +132,7 @@ namespace Eclr.Tests
                 Pass(1000);
                 Assert.Equal(3, Resource.state);
                 Pass(1500);
-                Assert.Contains("qualifier 0x8000 identifier 0x0001 handle 0 code 0x0101 message Slow", err.Text);
+                Assert.Contains("qualifier 0x8000 identifier 0x0001 handle 0 code 0x0101 message Slow" + System.Environment.NewLine, err.Text);
             }
             Assert.Equal(2, Resource.state);
             Assert.Equal(1, M1_1.m1_1.modeSTOP);
