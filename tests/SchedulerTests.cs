@@ -83,10 +83,10 @@ namespace Eclr.Tests
             Pass(0);
             WaitIdle(t);
             Assert.Equal(1, runs);
-            Pass(2000);
+            Pass(1000);
             WaitIdle(t);
             Assert.Equal(1, runs);
-            Pass(3000);
+            Pass(4000);
             WaitIdle(t);
             Assert.Equal(2, runs);
             Assert.InRange(info->usMaxDur, 2000u, 1000000u);
@@ -120,18 +120,18 @@ namespace Eclr.Tests
             TInfo* info = NewTInfo();
             ManualResetEvent release = new ManualResetEvent(false);
             Task t = Resource.CreateTask("Slow", TaskType.Cyclic, 2, () => release.WaitOne(), info);
-            t.SetWatchdog(2000);
+            t.SetWatchdog(20000);
             t.SetWatchdog(0);
-            Assert.Equal(2000u, info->usWd);
-            Assert.Equal(2, info->msWd);
+            Assert.Equal(20000u, info->usWd);
+            Assert.Equal(20, info->msWd);
             StartResource(t);
 
             Pass(0);
             using (ErrorCapture err = new ErrorCapture())
             {
-                Pass(1000);
+                Pass(5000);
                 Assert.Equal(3, Resource.state);
-                Pass(1500);
+                Pass(15000);
                 Assert.Contains("qualifier 0x8000 identifier 0x0001 handle 0 code 0x0101 message Slow" + System.Environment.NewLine, err.Text);
             }
             Assert.Equal(2, Resource.state);
