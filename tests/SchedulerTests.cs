@@ -19,6 +19,8 @@ namespace Eclr.Tests
         {
             Task.Anchor = null;
             Resource.state = 0;
+            Resource.EsmSupport = 0;
+            M2_1.m2_1 = default(Sys2Mem2);
             M1_1.m1_1 = default(SysMem1);
             M1_5.m1_5 = default(SysMem5);
         }
@@ -27,7 +29,7 @@ namespace Eclr.Tests
         {
             Export("TerminateTasks");
             for (Task t = Task.Anchor; t != null; t = t.Next)
-                if (t.Thread.ThreadState != ThreadState.Unstarted)
+                if (t.Thread != null && t.Thread.ThreadState != ThreadState.Unstarted)
                     t.Thread.Join(5000);
             foreach (IntPtr block in blocks)
                 NativeMemory.Free((void*)block);
@@ -312,6 +314,21 @@ namespace Eclr.Tests
             t.RemoveTaskEvent(begin, end);
             t.Process();
             Assert.Equal(new[] { "in", "body", "out" }, log);
+        }
+
+        [Fact]
+        public void WithEsmSupportATaskRunsOnTheCallerAndKeepsItsStatistics()
+        {
+            Resource.EsmSupport = 1;
+            M2_1.m2_1.EnableStackCalc = 1;
+            TInfo* info = NewTInfo();
+            Task current = null;
+            Task t = Resource.CreateTask("Esm", TaskType.Cyclic, 1, () => current = Task.GetCurrentTask(), info);
+            Assert.Null(t.Thread);
+            t.Invoke();
+            Assert.Same(t, current);
+            Assert.False(t.Active);
+            Assert.NotEqual(0xffffffffu, info->usMinDur);
         }
 
         [Fact]

@@ -186,7 +186,7 @@ namespace Eclr.Rennoren
             SetDuration(duration);
             if (pTinfo != null && M2_1.m2_1.EnableStackCalc == 1)
             {
-                if (Environment.IsThreading())
+                if (Thread != null)
                 {
                     pTinfo->maxStack = (ushort)Helper.GetStackConsumption(Thread.ManagedThreadId);
                 }
@@ -413,11 +413,11 @@ namespace Eclr.Rennoren
         }
 
         /// <summary>
-        /// With threading, the match is by thread; without it, the first Active task in priority
-        /// order is returned.
+        /// With task threads, the match is by thread; without them (no threading, or ESM support),
+        /// the first Active task in priority order is returned.
         /// </summary>
         public static Task GetCurrentTask() {
-            if (Environment.IsThreading())
+            if (Environment.IsThreading() && Resource.EsmSupport == 0)
             {
                 Thread curThread = Thread.CurrentThread;
                 for (Task t = Anchor; t != null; t = t.Next)
