@@ -44,6 +44,9 @@ namespace Eclr.Tests
             Assert.Equal(new string('x', 77) + "abc", s.ToString());
             s.s.Append('z');
             Assert.Equal(80, s.s.currentLength);
+            s.s.Init('y', -1);
+            Assert.Equal(0, s.s.currentLength);
+            Assert.Equal(80, s.s.maximumLength);
 
             IecString80 a = new IecString80("abc");
             IecString80 b = new IecString80("ab");

@@ -25,6 +25,18 @@ namespace Eclr.Tests
         }
 
         [Fact]
+        public void InitFillsUpToTheCapacityAndANegativeCountEmpties()
+        {
+            IecWString80 s = new IecWString80("old");
+            s.s.m_cap = 3;
+            s.s.Init('x', 5);
+            Assert.Equal("xxx", s.ToString());
+            s.s.Init('x', -1);
+            Assert.Equal(0, s.s.Length);
+            Assert.Equal(3, s.s.MaxLength);
+        }
+
+        [Fact]
         public void ReplaceChangesEveryOccurrenceAndReportsTruncation()
         {
             IecWString80 s = new IecWString80("a-b-c");

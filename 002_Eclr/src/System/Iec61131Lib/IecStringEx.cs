@@ -218,9 +218,12 @@ namespace System.Iec61131Lib
 				//check only for methods which will not throw an exception
 				count = maximumLength;
 			}
+			else if (count < 0)
+			{
+				count = 0;
+			}
 
-			// For a zero or negative count the memset is skipped; a negative count would still
-			// index pDst before the start.
+			// For a zero count the memset is skipped and only the terminator is written.
 			if (count > 0)
 			{
 				Eclr.Helper.Memset(pDst, (int)c, (uint) count);

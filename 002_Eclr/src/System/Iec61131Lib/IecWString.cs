@@ -62,13 +62,17 @@ namespace System.Iec61131Lib
 
         /// <summary>
         /// Fills with count copies of c, capped at m_cap. A zero or negative count gives an empty
-        /// string, because the loop does not run.
+        /// string.
         /// </summary>
         public void Init(char c, int count)
         {
             if (count > m_cap)
             {
                 count = m_cap;
+            }
+            else if (count < 0)
+            {
+                count = 0;
             }
             unsafe
             {
