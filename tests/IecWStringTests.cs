@@ -49,6 +49,12 @@ namespace Eclr.Tests
             result.s.m_cap = 4;
             Assert.False(s.s.Replace(ref dash.s, ref arrow.s, ref result.s));
             Assert.Equal("a=>b", result.ToString());
+            result.s.m_cap = 80;
+            IecWString80 empty = new IecWString80("");
+            Assert.True(s.s.Replace(ref empty.s, ref arrow.s, ref result.s));
+            Assert.Equal("a-b-c", result.ToString());
+            Assert.True(s.s.Replace(ref empty.s, ref empty.s));
+            Assert.Equal("a-b-c", s.ToString());
 
             Assert.True(s.s.Replace(ref dash.s, ref arrow.s));
             Assert.Equal("a=>b=>c", s.ToString());

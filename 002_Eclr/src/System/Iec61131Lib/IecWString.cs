@@ -552,9 +552,8 @@ namespace System.Iec61131Lib
                 char* pNew = newValue.GetChars();
                 int lengthDiff = newValue.m_len - oldValue.m_len;
 
-                // An empty oldValue keeps matching at startIndex. The loop only ends when count
-                // drops below 0-length checks or the capacity check fails.
-                while (count >= oldValue.m_len)
+                // An empty oldValue matches nothing, so the string stays as it is.
+                while (oldValue.m_len > 0 && count >= oldValue.m_len)
                 {
                     int index = IndexOf(ref oldValue, startIndex, count);
                     if (index < 0)
@@ -626,7 +625,8 @@ namespace System.Iec61131Lib
                             result.Append(pSrc, startIndex);
                             actLen += startIndex;
                         }
-                        while (count >= oldValue.m_len)
+                        // An empty oldValue matches nothing, so result gets a plain copy.
+                        while (oldValue.m_len > 0 && count >= oldValue.m_len)
                         {
                             int index = IndexOf(ref oldValue, startIndex, count);
                             if (index < 0)
