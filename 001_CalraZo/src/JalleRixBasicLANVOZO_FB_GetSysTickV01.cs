@@ -89,8 +89,9 @@ namespace CalraZo
 
             // On the first cycle this difference is the full timer value, because the stored value
             // starts at zero.
-            OUT_LUDI_DifferenceMicroseconds = Environment.GetMicroTickCount() - LUDI_MicrosecondDifferenceLast;
-            LUDI_MicrosecondDifferenceLast = Environment.GetMicroTickCount();
+            uint microseconds = Environment.GetMicroTickCount();
+            OUT_LUDI_DifferenceMicroseconds = microseconds - LUDI_MicrosecondDifferenceLast;
+            LUDI_MicrosecondDifferenceLast = microseconds;
         }
     }
 }
