@@ -38,7 +38,7 @@ namespace Eclr.Rennoren
             M1_5.m1_5.ClockPulse10s = 0;
         }
 
-        public static void Maintain(uint elapedTime)
+        public static void Maintain(uint elapsedTime)
         {
             // While the clock pulse is disabled, neither the flags nor the counters advance, and
             // they resume from where they stopped.
@@ -53,10 +53,10 @@ namespace Eclr.Rennoren
                     isStarting = false;
                     return;
                 }
-                Maintain(ref M1_5.m1_5.ClockPulse1s, ref counter1s, Timer1sPeriod, elapedTime);
-                Maintain(ref M1_5.m1_5.ClockPulse2s, ref counter2s, Timer2sPeriod, elapedTime);
-                Maintain(ref M1_5.m1_5.ClockPulse5s, ref counter5s, Timer5sPeriod, elapedTime);
-                Maintain(ref M1_5.m1_5.ClockPulse10s, ref counter10s, Timer10sPeriod, elapedTime);
+                Maintain(ref M1_5.m1_5.ClockPulse1s, ref counter1s, Timer1sPeriod, elapsedTime);
+                Maintain(ref M1_5.m1_5.ClockPulse2s, ref counter2s, Timer2sPeriod, elapsedTime);
+                Maintain(ref M1_5.m1_5.ClockPulse5s, ref counter5s, Timer5sPeriod, elapsedTime);
+                Maintain(ref M1_5.m1_5.ClockPulse10s, ref counter10s, Timer10sPeriod, elapsedTime);
             }
         }
 

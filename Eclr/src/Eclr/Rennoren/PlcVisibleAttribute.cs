@@ -20,9 +20,9 @@ namespace Eclr.Rennoren
         /// <summary>
         /// The parameter is copied into IsVisible as given, true or false.
         /// </summary>
-        public PlcVisibleAttribute(bool isVsibile)
+        public PlcVisibleAttribute(bool isVisible)
         {
-            IsVisible = isVsibile;
+            IsVisible = isVisible;
         }
         public bool IsVisible { get; private set; }
     }

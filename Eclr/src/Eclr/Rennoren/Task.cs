@@ -254,12 +254,12 @@ namespace Eclr.Rennoren
             haltRequested = true;
         }
 
-        public void SetWatchdog(uint wdTimeMicoSeconds)
+        public void SetWatchdog(uint wdTimeMicroSeconds)
         {
             // Zero keeps the current watchdog but still restarts the countdown.
-            if (wdTimeMicoSeconds != 0)
+            if (wdTimeMicroSeconds != 0)
             {
-                Watchdog = wdTimeMicoSeconds;
+                Watchdog = wdTimeMicroSeconds;
             }
             watchdogRemain = (int)Watchdog;
             if (pTinfo != null)
@@ -269,9 +269,9 @@ namespace Eclr.Rennoren
             }
         }
 
-        public void SetTaskPeriod(uint tPeriodMicoSeconds)
+        public void SetTaskPeriod(uint tPeriodMicroSeconds)
         {
-            Period = tPeriodMicoSeconds;
+            Period = tPeriodMicroSeconds;
             if (pTinfo != null)
             {
                 pTinfo->msPeriod = (ushort)(Period / 1000);

@@ -26,11 +26,11 @@ namespace System.Iec61131Lib
 		/// Offset 33 skips the leading underscore at 32, so this points at "16#". The underscore
 		/// and "T#" offsets each sit one past a separator.
 		/// </summary>
-		internal unsafe static byte *pAniBitPre	= pDigits2 + 17 ;								// "16#"
+		internal unsafe static byte *pAnyBitPre	= pDigits2 + 17 ;								// "16#"
 		/// <summary>
 		/// Static initializers run in textual order, and each pointer builds on the one before it.
 		/// </summary>
-		internal unsafe static byte *pTimePre	= pAniBitPre + 4 ;							//	   37
+		internal unsafe static byte *pTimePre	= pAnyBitPre + 4 ;							//	   37
 		internal unsafe static byte *pTimePost	= pTimePre + 2 ;								//	   39
 		internal unsafe static byte *pLTimePre	= pTimePost + 4 ;								//	   43
 		internal unsafe static byte *pLTimePost	= pLTimePre + 3 ;								//	   46
