@@ -30,21 +30,21 @@ namespace System.Iec61131Lib
             {
                 unsafe
                 {
-                    fixed (char* pValue3 = value)
+                    fixed (char* pValue = value)
                     {
-                        char* pBuf3 = this.GetChars();
-                        int length3 = value.Length;
+                        char* pBuf = this.GetChars();
+                        int length = value.Length;
                         // Clamping here keeps the terminator write below at most at index m_cap.
-                        if (length3 > m_cap)
+                        if (length > m_cap)
                         {
-                            length3 = m_cap;
+                            length = m_cap;
                         }
-                        for (int idx3 = 0; idx3 < length3; idx3++)
+                        for (int index = 0; index < length; index++)
                         {
-                            *(pBuf3 + idx3) = *(pValue3 + idx3);
+                            *(pBuf + index) = *(pValue + index);
                         }
-                        *(pBuf3 + length3) = '\0';
-                        m_len = (ushort)length3;
+                        *(pBuf + length) = '\0';
+                        m_len = (ushort)length;
                     }
                 }
             }
@@ -1157,8 +1157,8 @@ namespace System.Iec61131Lib
         {
             unsafe
             {
-                CharBuffer80 bufferA = default(CharBuffer80);
-                char* pBuffer = ((char*)&bufferA) + 50;
+                CharBuffer80 valueBuffer = default(CharBuffer80);
+                char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* ret = pBuffer;
                 ret = ToDecimal(pBuffer, value1);
                 Append(ret, (ushort)(pBuffer - ret));
@@ -1177,8 +1177,8 @@ namespace System.Iec61131Lib
             {
                 Concat(value1, value2, delimeter);
                 Append((char)delimeter, 1);
-                CharBuffer80 val_buf = default(CharBuffer80);
-                char* pBuffer = ((char*)&val_buf) + 50;
+                CharBuffer80 valueBuffer = default(CharBuffer80);
+                char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* ret = pBuffer;
                 ret = ToDecimal(pBuffer, value3);
                 Append(ret, (ushort)(pBuffer - ret));
@@ -1598,16 +1598,16 @@ namespace System.Iec61131Lib
                 else if (*pFormat == ':')
                 {
                     pFormat++;
-                    int spece = *pFormat++;
-                    int rem = spece;
-                    // Lowercase letters are folded for the comparison, but spece keeps the
+                    int spec = *pFormat++;
+                    int upperSpec = spec;
+                    // Lowercase letters are folded for the comparison, but spec keeps the
                     // original case, so 'x' and 'X' still choose the digit case. 'a' itself is not
                     // folded.
-                    if (rem > 'a')
+                    if (upperSpec > 'a')
                     {
-                        rem = rem - ('a' - 'A');
+                        upperSpec = upperSpec - ('a' - 'A');
                     }
-                    if (rem == 'D')
+                    if (upperSpec == 'D')
                     {   // format F001  001 Integer
                         specifier = 'D';
                         if (iecTypeCode > 0)
@@ -1623,9 +1623,9 @@ namespace System.Iec61131Lib
                             }
                         }
                     }
-                    else if (rem == 'X') // format F002  004 Hex
+                    else if (upperSpec == 'X') // format F002  004 Hex
                     {
-                        specifier = (char)spece;
+                        specifier = (char)spec;
                         if (iecTypeCode > 0)
                         {
                             switch (iecTypeCode)
@@ -1638,18 +1638,18 @@ namespace System.Iec61131Lib
                             }
                         }
                     }
-                    else if (rem == 'E') // format F00.5e003  1.00000e+003
+                    else if (upperSpec == 'E') // format F00.5e003  1.00000e+003
                     {
-                        specifier = (int)spece;
+                        specifier = (int)spec;
                         // E and F default to 6 digits after the point when no width follows.
                         precision = 6;
                     }
-                    else if (rem == 'F') // format F001  001
+                    else if (upperSpec == 'F') // format F001  001
                     {
                         specifier = 'f';
                         precision = 6;
                     }
-                    else if (rem == 'I')
+                    else if (upperSpec == 'I')
                     {
                         specifier = 'D';
                         if (iecTypeCode > 0)
@@ -1658,19 +1658,19 @@ namespace System.Iec61131Lib
                             {
                                 case 7: //IecStringEncoding.ENC_BYTE:
                                     specifier = 'X';
-                                    if (spece == 'i')
+                                    if (spec == 'i')
                                         specifier = 'x';
                                     break;
                                 case 8: //IecStringEncoding.ENC_REAL:
                                     specifier = 'E';
                                     precision = 6;
-                                    if (spece == 'i')
+                                    if (spec == 'i')
                                         specifier = 'e';
                                     break;
                             }
                         }
                     }
-                    else if (rem == 'C' && iecTypeCode == 7) // byte
+                    else if (upperSpec == 'C' && iecTypeCode == 7) // byte
                     {
                         specifier = 'C';
                     }
@@ -1688,8 +1688,8 @@ namespace System.Iec61131Lib
                     numbers = (*pFormat++ - '0');
                     while (*pFormat >= '0' && *pFormat <= '9')
                     {
-                        int v1 = (int)(*pFormat++ - '0');
-                        numbers = numbers * 10 + v1;
+                        int digit = (int)(*pFormat++ - '0');
+                        numbers = numbers * 10 + digit;
                     }
                 }
                 else
