@@ -290,7 +290,7 @@ namespace Eclr.Rennoren
             {
                 // Core number is taken modulo 64, so 65 selects core 1.
                 coreId = (ushort)(_coreId % 64);
-                return Environment.SetCPUAffinity(Thread, (int)coreId);
+                return Environment.SetCPUAffinity(Thread, coreId);
             }
             return false;
         }

@@ -677,7 +677,7 @@ namespace System.Iec61131Lib
 			if (!append) this.Empty();
 			if (format.currentLength == 0)
 			{
-				this.FormatInternSingle('E', (Single)value, 0, -1);
+				this.FormatInternSingle('E', value, 0, -1);
 				return true;
 			}
 
@@ -710,7 +710,7 @@ namespace System.Iec61131Lib
 					}
 					else
 					{
-						this.FormatInternSingle(specifier, (Single)value, 0, numbers);
+						this.FormatInternSingle(specifier, value, 0, numbers);
 					}
 				}
 
@@ -730,7 +730,7 @@ namespace System.Iec61131Lib
 			if (!append) this.Empty();
 			if (format.currentLength == 0)
 			{
-				this.FormatInternDouble('E', (Double)value, 0, -1);
+				this.FormatInternDouble('E', value, 0, -1);
 				return true;
 			}
 
@@ -759,7 +759,7 @@ namespace System.Iec61131Lib
 					}
 					else
 					{
-						this.FormatInternDouble(specifier, (Double)value, 0, numbers);
+						this.FormatInternDouble(specifier, value, 0, numbers);
 					}
 				}
 				pFormat = p;
@@ -907,7 +907,7 @@ namespace System.Iec61131Lib
 		/// <param name="precision">Precision. the number of digits behind the decimal point</param>
 		public void ToString(char specifier, Double value, Int32 width = 0, Int32 precision = 0)
 		{
-			FormatInternDouble(specifier, (double)value, width, precision);
+			FormatInternDouble(specifier, value, width, precision);
 		}
 
 
@@ -920,7 +920,7 @@ namespace System.Iec61131Lib
 		/// <param name="precision">Precision. the number of digits behind the decimal point</param>
 		public void ToString(char specifier, Single value, Int32 width = 0, Int32 precision = 0)
 		{
-			FormatInternSingle(specifier, (Single)value, width, precision);
+			FormatInternSingle(specifier, value, width, precision);
 		}
 
 
@@ -1005,7 +1005,7 @@ namespace System.Iec61131Lib
 				// spaces rather than zeros.
 				p--;
 				*p = (byte)value;
-				fill = (char)' ';
+				fill = ' ';
 			}
 
 			n = (int)(p1 - p);
@@ -1092,7 +1092,7 @@ namespace System.Iec61131Lib
 				{
 					p--;
 					*p = (byte)value;
-					fill = (char)' ';
+					fill = ' ';
 				}
 				else
 				{
@@ -1180,7 +1180,7 @@ namespace System.Iec61131Lib
 
 				// A printf-style spec such as "%8.3lE" is built in the buffer start, and the
 				// result is written right after its terminating zero.
-				pDst = (byte*)pSpecString;
+				pDst = pSpecString;
 				*pDst++ = (byte)'%';
 
 				if (width > 0)
@@ -1206,7 +1206,7 @@ namespace System.Iec61131Lib
 
 				// pDst now points just past the spec's zero byte, so the converted text lands
 				// there and Append reads it back from the same place.
-				Eclr.Helper.DtoS(pDst, pSpecString, (double)value);
+				Eclr.Helper.DtoS(pDst, pSpecString, value);
 
 				//
 				// Get the next Information in the buffer and append the bytes to
@@ -1241,7 +1241,7 @@ namespace System.Iec61131Lib
 				bSpecString = new ByteBuffer160();
 				pSpecString = (byte*)&bSpecString;
 
-				pDst = (byte*)pSpecString;
+				pDst = pSpecString;
 				*pDst++ = (byte)'%';
 
 				if (width > 0)
@@ -1264,7 +1264,7 @@ namespace System.Iec61131Lib
 				*pDst++ = (byte)specifier;
 				*pDst++ = (byte)0;
 
-				Eclr.Helper.FtoS(pDst, pSpecString, (Single)value);
+				Eclr.Helper.FtoS(pDst, pSpecString, value);
 
 				//
 				// Get the next Information in the buffer and append the bytes to

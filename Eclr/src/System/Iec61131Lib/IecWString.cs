@@ -152,7 +152,7 @@ namespace System.Iec61131Lib
                     {
                         copyLength = dst.m_cap;
                     }
-                    Helper.Copy((void*)pDst, (void*)pSrc, (uint)(copyLength * sizeof(char)));
+                    Helper.Copy(pDst, pSrc, (uint)(copyLength * sizeof(char)));
                     *(pDst + copyLength) = '\0';
                     dst.m_len = (ushort)copyLength;
                 }
@@ -191,7 +191,7 @@ namespace System.Iec61131Lib
                         }
                         fixed (char* pSrc = src)
                         {
-                            Helper.Copy((void*)pDst, (void*)pSrc, (uint)(length * sizeof(char)));
+                            Helper.Copy(pDst, pSrc, (uint)(length * sizeof(char)));
                         }
                         *(pDst + length) = '\0';
                         dst.m_len = (UInt16)length;
@@ -334,8 +334,8 @@ namespace System.Iec61131Lib
                 length = (ushort)availableSpace;
                 bSuccess = false;
             }
-            char* pDst = (char*)(GetChars() + m_len);
-            Helper.Copy((void*)pDst, (void*)pSrc, (uint)(length * sizeof(char)));
+            char* pDst = GetChars() + m_len;
+            Helper.Copy(pDst, pSrc, (uint)(length * sizeof(char)));
             *(pDst + length) = '\0';
             m_len = (ushort)(m_len + length);
             return bSuccess;
@@ -347,7 +347,7 @@ namespace System.Iec61131Lib
         /// </summary>
         private unsafe void Append(byte* pAnsi)
         {
-            char* pDst = (char*)GetChars() + m_len;
+            char* pDst = GetChars() + m_len;
             while ((*pAnsi != '\0') && (m_len < m_cap))
             {
                 *pDst++ = (char)*pAnsi;
@@ -368,7 +368,7 @@ namespace System.Iec61131Lib
             {
                 length = (ushort)availableSpace;
             }
-            char* pDst = (char*)GetChars() + m_len;
+            char* pDst = GetChars() + m_len;
             for (int i = 0; i < length; i++)
             {
                 *pDst++ = (char)*pAnsiSrc;
@@ -409,7 +409,7 @@ namespace System.Iec61131Lib
             {
                 unsafe
                 {
-                    if (Helper.Memcmp((byte*)left.GetChars(), (byte*)right.GetChars(), (uint)(left.m_len * sizeof(char))) == 0)
+                    if (Helper.Memcmp(left.GetChars(), right.GetChars(), (uint)(left.m_len * sizeof(char))) == 0)
                     {
                         bIsEqual = true;
                     }
@@ -429,12 +429,12 @@ namespace System.Iec61131Lib
             {
                 unsafe
                 {
-                    char* pDst = (char*)GetChars() + startIndex;
+                    char* pDst = GetChars() + startIndex;
                     char* pSrc = pDst + value.m_len;
                     // The tail is shifted right first, with an overlap-aware Move, and only then
                     // is the gap filled. Reversing this order would overwrite the tail.
-                    Helper.Move((byte*)pSrc, (byte*)pDst, (uint)(((m_len - startIndex) * sizeof(char))));
-                    Helper.Copy((void*)pDst, (void*)value.GetChars(), (uint)(value.m_len * sizeof(char)));
+                    Helper.Move(pSrc, pDst, (uint)(((m_len - startIndex) * sizeof(char))));
+                    Helper.Copy(pDst, value.GetChars(), (uint)(value.m_len * sizeof(char)));
                     m_len = (ushort)(m_len + value.m_len);
                     Terminate();
                     bSuccess = true;
@@ -453,7 +453,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 char* pSrc = GetChars();
-                char* pDst = (char*)result.GetChars();
+                char* pDst = result.GetChars();
                 // value is not checked for aliasing against result.
                 if (pSrc == pDst)
                 {
@@ -464,14 +464,14 @@ namespace System.Iec61131Lib
                     char* pValue = value.GetChars();
                     if (startIndex > 0)
                     {
-                        Helper.Copy((void*)pDst, (void*)pSrc, (uint)(startIndex * sizeof(char)));
+                        Helper.Copy(pDst, pSrc, (uint)(startIndex * sizeof(char)));
                         pSrc += startIndex;
                         pDst += startIndex;
                     }
-                    Helper.Copy((void*)pDst, (void*)pValue, (uint)(value.m_len * sizeof(char)));
+                    Helper.Copy(pDst, pValue, (uint)(value.m_len * sizeof(char)));
                     pDst += value.m_len;
 
-                    Helper.Copy((void*)pDst, (void*)pSrc, (uint)(((m_len - startIndex) * sizeof(char))));
+                    Helper.Copy(pDst, pSrc, (uint)(((m_len - startIndex) * sizeof(char))));
                     result.m_len = (ushort)(m_len + value.m_len);
                     result.Terminate();
                     bSuccess = true;
@@ -513,7 +513,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 char* pSrc = GetChars();
-                char* pDst = (char*)result.GetChars();
+                char* pDst = result.GetChars();
                 if (pSrc == pDst)
                 {
                     return Remove(startIndex, count);
@@ -569,7 +569,7 @@ namespace System.Iec61131Lib
                         char* currentLocation = pSrc + index;
                         if (lengthDiff == 0)
                         {
-                            Helper.Copy((void*)currentLocation, (void*)pNew, (uint)(newValue.m_len * sizeof(char)));
+                            Helper.Copy(currentLocation, pNew, (uint)(newValue.m_len * sizeof(char)));
                         }
                         else
                         {
@@ -577,10 +577,10 @@ namespace System.Iec61131Lib
                             // Moves the tail by lengthDiff, which may be negative or positive,
                             // before writing the new text. Move handles the overlap in both
                             // directions.
-                            Helper.Move((void*)(currentLocation + oldValue.m_len + lengthDiff),
-                                       (void*)(currentLocation + oldValue.m_len),
+                            Helper.Move(currentLocation + oldValue.m_len + lengthDiff,
+                                       currentLocation + oldValue.m_len,
                                        (uint)(length * sizeof(char)));
-                            Helper.Copy((void*)currentLocation, (void*)pNew, (uint)(newValue.m_len * sizeof(char)));
+                            Helper.Copy(currentLocation, pNew, (uint)(newValue.m_len * sizeof(char)));
                             m_len += (ushort)lengthDiff;
                             Terminate();
                         }
@@ -603,7 +603,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 char* pSrc = GetChars();
-                char* pDst = (char*)result.GetChars();
+                char* pDst = result.GetChars();
                 if (pSrc == pDst)
                 {
                     return Replace(ref oldValue, ref newValue);
@@ -692,7 +692,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 char* pSrc = GetChars();
-                char* pDst = (char*)result.GetChars();
+                char* pDst = result.GetChars();
                 if (pSrc == pDst)
                 {
                     return Replace(ref newValue, startIndex, count);
@@ -786,7 +786,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 char* pSrc = GetChars();
-                char* pDst = (char*)result.GetChars();
+                char* pDst = result.GetChars();
                 if (pSrc == pDst)
                 {
                     return Substring(startIndex, length);
@@ -799,7 +799,7 @@ namespace System.Iec61131Lib
                     if ((startIndex + length <= m_len) && (length <= result.m_cap))
                     {
                         pSrc += startIndex;
-                        Helper.Copy((void*)pDst, (void*)pSrc, (uint)(length * sizeof(char)));
+                        Helper.Copy(pDst, pSrc, (uint)(length * sizeof(char)));
                         *(pDst + length) = '\0';
                         result.m_len = length;
                         bSuccess = true;
@@ -916,7 +916,7 @@ namespace System.Iec61131Lib
                     // hex.
                     if (iecTypeCode == 7)
                         specifier = 'X';
-                    FormatIntern((int)specifier, value, 0, false, iecTypeCode);
+                    FormatIntern(specifier, value, 0, false, iecTypeCode);
                     return true;
                 }
 
@@ -936,7 +936,7 @@ namespace System.Iec61131Lib
                     }
                     if (specifier != 0)
                     {
-                        FormatIntern((int)specifier, value, numbers, false, tempIecTypeCode);
+                        FormatIntern(specifier, value, numbers, false, tempIecTypeCode);
                     }
                 }
 
@@ -1140,7 +1140,7 @@ namespace System.Iec61131Lib
                         }
                         else
                         {
-                            FormatInternDouble(specifier, (double)value, 0, numbers);
+                            FormatInternDouble(specifier, value, 0, numbers);
                         }
                     }
                 }
@@ -1162,7 +1162,7 @@ namespace System.Iec61131Lib
                 char* ret = pBuffer;
                 ret = ToDecimal(pBuffer, value1);
                 Append(ret, (ushort)(pBuffer - ret));
-                Append((char)delimeter, 1);
+                Append(delimeter, 1);
                 ret = ToDecimal(pBuffer, value2);
                 Append(ret, (ushort)(pBuffer - ret));
             }
@@ -1176,7 +1176,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 Concat(value1, value2, delimeter);
-                Append((char)delimeter, 1);
+                Append(delimeter, 1);
                 CharBuffer80 valueBuffer = default(CharBuffer80);
                 char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* ret = pBuffer;
@@ -1190,7 +1190,7 @@ namespace System.Iec61131Lib
             unsafe
             {
                 Concat(value1, value2, delimeter);
-                Append((char)delimeter, 1);
+                Append(delimeter, 1);
                 Concat(value3, value4, delimeter);
             }
         }
@@ -1226,7 +1226,7 @@ namespace System.Iec61131Lib
                     }
                     else
                     {
-                        FormatIntern((int)specifier, (uint)val64, numbers, true, iecTypeCode);
+                        FormatIntern(specifier, (uint)val64, numbers, true, iecTypeCode);
                     }
                 }
                 else
@@ -1253,7 +1253,7 @@ namespace System.Iec61131Lib
         {
             if (value > 0x7fffffff)
             {
-                FormatIntern64(specifier, (ulong)value, numbers, false);
+                FormatIntern64(specifier, value, numbers, false);
             }
             else
             {
@@ -1263,7 +1263,7 @@ namespace System.Iec61131Lib
 
         public void ToString(char specifier, double value, int width = 0, int precision = 0)
         {
-            FormatInternDouble(specifier, (double)value, width, precision);
+            FormatInternDouble(specifier, value, width, precision);
 
         }
 
@@ -1409,7 +1409,7 @@ namespace System.Iec61131Lib
                     }
                     else
                     {
-                        pToken = ToHex64(pBuffer, value, (char)'A');
+                        pToken = ToHex64(pBuffer, value, 'A');
                     }
                 }
                 else if (specifier == 'x') //'x' = 120
@@ -1420,7 +1420,7 @@ namespace System.Iec61131Lib
                     }
                     else
                     {
-                        pToken = ToHex64(pBuffer, value, (char)'a');
+                        pToken = ToHex64(pBuffer, value, 'a');
                     }
                 }
 
@@ -1625,7 +1625,7 @@ namespace System.Iec61131Lib
                     }
                     else if (upperSpec == 'X') // format F002  004 Hex
                     {
-                        specifier = (char)spec;
+                        specifier = spec;
                         if (iecTypeCode > 0)
                         {
                             switch (iecTypeCode)
@@ -1640,7 +1640,7 @@ namespace System.Iec61131Lib
                     }
                     else if (upperSpec == 'E') // format F00.5e003  1.00000e+003
                     {
-                        specifier = (int)spec;
+                        specifier = spec;
                         // E and F default to 6 digits after the point when no width follows.
                         precision = 6;
                     }
@@ -1688,7 +1688,7 @@ namespace System.Iec61131Lib
                     numbers = (*pFormat++ - '0');
                     while (*pFormat >= '0' && *pFormat <= '9')
                     {
-                        int digit = (int)(*pFormat++ - '0');
+                        int digit = *pFormat++ - '0';
                         numbers = numbers * 10 + digit;
                     }
                 }
