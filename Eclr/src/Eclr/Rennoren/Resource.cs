@@ -32,7 +32,8 @@ namespace Eclr.Rennoren
         internal static uint LastTime;
 
         /// <summary>
-        /// State codes used here: 1 started but never run, 2 stopped or aborted, 3 running.
+        /// A ResourceState: Loaded once started but never run, Stopped after a stop or an abort,
+        /// Running.
         /// </summary>
         internal static ushort state;
         internal static ushort SchedPeriod;
@@ -135,8 +136,8 @@ namespace Eclr.Rennoren
             if (cpuCores == 0)
                 cpuCores = 1;
 
-            // State 1 lets Run fire StartEvent once, on this first start only.
-            state = 1;
+            // Loaded lets Run fire StartEvent once, on this first start only.
+            state = (ushort)ResourceState.Loaded;
 
             RennorenDomain.Start();
         }
@@ -154,7 +155,7 @@ namespace Eclr.Rennoren
         private static void AbortProcess(int ev)
         {
             // Mode flags are set before the native abort, which may not return.
-            state = 2;
+            state = (ushort)ResourceState.Stopped;
             M1_1.m1_1.modeRUN = 0;
             M1_1.m1_1.modeSTOP = 1;
             
@@ -179,7 +180,7 @@ namespace Eclr.Rennoren
             int active = 0;
 
             // Outside the running state the count is always 0, even if tasks are still active.
-            if (state == 3)
+            if (state == (ushort)ResourceState.Running)
                 for (Task t = Task.Anchor; t != null; t = t.Next)
                     if (t.Active)
                         active++;
@@ -204,7 +205,7 @@ namespace Eclr.Rennoren
         [Export]
         static void Stop()
         {
-            state = 2;
+            state = (ushort)ResourceState.Stopped;
 
             M1_1.m1_1.modeRUN = 0;
             M1_1.m1_1.modeSTOP = 1;
@@ -234,12 +235,12 @@ namespace Eclr.Rennoren
         internal static void Run()
         {
             //call start event (initialization) only on the first start, not when changing from stop to run
-            if (StartEvent != null && state == 1)
+            if (StartEvent != null && state == (ushort)ResourceState.Loaded)
                 StartEvent();
 
-            // The clock starts only on a transition from 1 or 2, so a repeated Run while running
-            // does not start it twice.
-            if (state == 2 || state == 1)
+            // The clock starts only on a transition from Loaded or Stopped, so a repeated Run while
+            // running does not start it twice.
+            if (state == (ushort)ResourceState.Stopped || state == (ushort)ResourceState.Loaded)
                 ClockPulse.Start();
 
             LastTime = Environment.GetMicroTickCount();
@@ -249,8 +250,8 @@ namespace Eclr.Rennoren
             M1_1.m1_1.modeSTOP = 0;
             M1_1.m1_1.modeHALT = 0;
 
-            // State becomes 3 last; AnnounceService still runs callbacks directly until then.
-            state = 3;
+            // State becomes Running last; AnnounceService still runs callbacks directly until then.
+            state = (ushort)ResourceState.Running;
         }
 
         /// <summary>
@@ -264,8 +265,8 @@ namespace Eclr.Rennoren
             uint elapsed = now - LastTime;
             LastTime = now;
 
-            // Stop sets state 2, and Halt clears modeRUN but leaves state 3.
-            if (state != 3 || M1_1.m1_1.modeRUN == 0)
+            // Stop sets Stopped, and Halt clears modeRUN but leaves Running.
+            if (state != (ushort)ResourceState.Running || M1_1.m1_1.modeRUN == 0)
                 return;
 
             ClockPulse.Maintain(elapsed);
@@ -362,7 +363,7 @@ namespace Eclr.Rennoren
             if (t != null)
             {
                 // start duration measurement
-                if ((flags & 256) == 256)
+                if ((flags & (int)EventTaskProcessFlags.StartCycle) != 0)
                     t.iterativeDuration = 0;
 
                 t.startRequested = true;
@@ -370,23 +371,23 @@ namespace Eclr.Rennoren
                 t.periodRemain = (int)t.Period;
 
                 // input processing enabled
-                if ((flags & 1) == 1 && t.ProcIn != null)
+                if ((flags & (int)EventTaskProcessFlags.ProcessIn) != 0 && t.ProcIn != null)
                     t.ProcIn();
 
                 // task body enabled
-                if ((flags & 2) == 2)
+                if ((flags & (int)EventTaskProcessFlags.ProcessTask) != 0)
                     t.Proc();
 
                 // output processing enabled
-                if ((flags & 4) == 4 && t.ProcOut != null)
+                if ((flags & (int)EventTaskProcessFlags.ProcessOut) != 0 && t.ProcOut != null)
                     t.ProcOut();
 
-                // Durations add across calls, e.g. runs of 120 and 80 us between a 256 and a 512
-                // call give 200.
+                // Durations add across calls, e.g. runs of 120 and 80 us between a StartCycle and an
+                // EndCycle call give 200.
                 t.iterativeDuration += (Environment.GetMicroTickCount() - tStart);
 
                 // stop duration measurement
-                if ((flags & 512) == 512)
+                if ((flags & (int)EventTaskProcessFlags.EndCycle) != 0)
                     t.SetDuration(t.iterativeDuration);
             }
         }
@@ -489,7 +490,7 @@ namespace Eclr.Rennoren
         {
             get
             {
-                return (state == 3);
+                return (state == (ushort)ResourceState.Running);
             }
         }
 

@@ -19,9 +19,9 @@ namespace Eclr.Rennoren
 
         public static void AnnounceService(ServiceFB service)
         {
-            // Only state 3 (running) queues the service; in every other state the callback runs at
-            // once on the caller's thread.
-            if (Resource.state == 3)
+            // Only Running queues the service; in every other state the callback runs at once on
+            // the caller's thread.
+            if (Resource.state == (ushort)ResourceState.Running)
             {
                 lock (serviceTask)
                 {

@@ -241,8 +241,9 @@ namespace System.Iec61131Lib
 		{
 			// The runtime is aborted because the regular error path itself needs an output string
 			// to record the message.
-			Eclr.ErrorLog.SetError(32768, 18, Eclr.Rennoren.RennorenDomain.GetHandle());
-			Eclr.Rennoren.RennorenDomain.Abort(9);
+			Eclr.ErrorLog.SetError((ushort)Eclr.Rennoren.ErrorCodes.ErrorQualifier, (ushort)Eclr.Rennoren.ErrorCodes.StrErrOutputTooShortIdentifier,
+				Eclr.Rennoren.RennorenDomain.GetHandle());
+			Eclr.Rennoren.RennorenDomain.Abort((ushort)Eclr.Rennoren.SystemEvents.ExcString);
 		}
 
 		// append method for IEC strings. The original value will be changed and return the

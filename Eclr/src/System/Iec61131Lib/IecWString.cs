@@ -885,9 +885,9 @@ namespace System.Iec61131Lib
                     }
                     if (specifier != 0)
                     {
-                        // 68 is 'D'. Only decimal output is signed. Hex and char forms use the raw
-                        // two's-complement bits.
-                        if (value < 0 && specifier == 68)
+                        // Only decimal output is signed. Hex and char forms use the raw two's-complement
+                        // bits.
+                        if (value < 0 && specifier == 'D')
                             FormatIntern(specifier, (uint)(-value), numbers, true, tempIecTypeCode);
                         else
                             FormatIntern(specifier, (uint)value, numbers, false, tempIecTypeCode);
@@ -1198,7 +1198,7 @@ namespace System.Iec61131Lib
         public void ToString(char specifier, int value, int numbers = 0)
         {
             if (value < 0 && specifier == 'D')
-                FormatIntern(68, (uint)(-value), numbers, true);
+                FormatIntern('D', (uint)(-value), numbers, true);
             else
                 FormatIntern(specifier, (uint)value, numbers, false);
         }
@@ -1384,7 +1384,7 @@ namespace System.Iec61131Lib
                 char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* pToken = pBuffer; // (numeriert auf den Anfang der Zahl)
                 // Every specifier below 'X' that is not 'C' is treated as decimal here.
-                if (specifier < 88) //'X'
+                if (specifier < 'X')
                 {
                     if (specifier == 'C')
                     {
@@ -1412,7 +1412,7 @@ namespace System.Iec61131Lib
                         pToken = ToHex64(pBuffer, value, 'A');
                     }
                 }
-                else if (specifier == 'x') //'x' = 120
+                else if (specifier == 'x')
                 {
                     if (value <= 0xFFFFFFFF)
                     {
