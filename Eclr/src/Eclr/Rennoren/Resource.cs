@@ -466,12 +466,9 @@ namespace Eclr.Rennoren
         static private bool GetStaticTaskProperties2(object plcTask,
             ref StaticTaskProperties taskProperties)
         {
-            bool taskFound = false;
-
             ((Task)plcTask).GetProperties(ref taskProperties);
-            taskFound = true;
 
-            return taskFound;
+            return true;
         }  
         //Call From the IEC-Mappings 
         public static int GetStaticTaskProperties(StaticTaskProperties[] taskProperties)
@@ -496,22 +493,14 @@ namespace Eclr.Rennoren
 
         public static Type GetGlobalRootType()
         {
-            Type globalRoot = typeof(Object);
-            // The typeof(Object) default is overwritten unconditionally, so a failed lookup yields
-            // whatever GetTypeFromHandle returns.
             nuint rtfHndl = Eclr.TypeInfo.GetTypeAnsi("ProConOS_eCLR.ResGlobalVars");
-            globalRoot = Eclr.TypeInfo.GetTypeFromHandle(rtfHndl);
-
-            return globalRoot;
+            return Eclr.TypeInfo.GetTypeFromHandle(rtfHndl);
         }
 
         public static Type GetProgramTaskRootType()
         {
-            Type programRoot = typeof(Object);
             nuint rtfHndl = Eclr.TypeInfo.GetMainEntryType();
-            programRoot = Eclr.TypeInfo.GetTypeFromHandle(rtfHndl);
-
-            return programRoot;
+            return Eclr.TypeInfo.GetTypeFromHandle(rtfHndl);
         }
 
         public static bool FieldIsIECTask(nuint rtfHndl)

@@ -778,7 +778,6 @@ namespace System.Iec61131Lib
 			// Digits are written backwards from offset 50 of the 80-byte buffer, which holds the
 			// ten digits of any UInt32.
 			p1 = (byte*) &s + 50;
-			p = p1;
 			p = ToDecimal(p1, value1);
 			Append(p, (int)(p1 - p));
 			Append((byte)delimeter, 1);
@@ -798,7 +797,6 @@ namespace System.Iec61131Lib
 
 			s = new ByteBuffer80();
 			p1 = (byte*) &s + 50;
-			p = p1;
 			p = ToDecimal(p1, value3);
 			Append(p, (int)(p1 - p));
 		}

@@ -673,7 +673,6 @@ namespace System.Iec61131Lib
         {
             unsafe
             {
-                char* pSrc = GetChars();
                 bool bSuccess = false;
                 if (Remove(startIndex, count) && Insert(startIndex, ref newValue))
                 {
@@ -747,8 +746,7 @@ namespace System.Iec61131Lib
                     {
                         if (Helper.Memcmp(pStart, pInput, inputByteCount) == 0)
                         {
-                            int index = (int)(pStart - GetChars());
-                            return index;
+                            return (int)(pStart - GetChars());
                         }
                         pStart++;
                     }
@@ -1159,12 +1157,11 @@ namespace System.Iec61131Lib
             {
                 CharBuffer80 valueBuffer = default(CharBuffer80);
                 char* pBuffer = ((char*)&valueBuffer) + 50;
-                char* ret = pBuffer;
-                ret = ToDecimal(pBuffer, value1);
-                Append(ret, (ushort)(pBuffer - ret));
+                char* pToken = ToDecimal(pBuffer, value1);
+                Append(pToken, (ushort)(pBuffer - pToken));
                 Append(delimeter, 1);
-                ret = ToDecimal(pBuffer, value2);
-                Append(ret, (ushort)(pBuffer - ret));
+                pToken = ToDecimal(pBuffer, value2);
+                Append(pToken, (ushort)(pBuffer - pToken));
             }
         }
 
@@ -1179,9 +1176,8 @@ namespace System.Iec61131Lib
                 Append(delimeter, 1);
                 CharBuffer80 valueBuffer = default(CharBuffer80);
                 char* pBuffer = ((char*)&valueBuffer) + 50;
-                char* ret = pBuffer;
-                ret = ToDecimal(pBuffer, value3);
-                Append(ret, (ushort)(pBuffer - ret));
+                char* pToken = ToDecimal(pBuffer, value3);
+                Append(pToken, (ushort)(pBuffer - pToken));
             }
         }
 
