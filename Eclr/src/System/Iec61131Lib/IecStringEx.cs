@@ -768,7 +768,7 @@ namespace System.Iec61131Lib
 			return true;
 		}
 
-		public unsafe void	Concat(UInt32 value1, UInt32 value2, char delimeter)
+		public unsafe void	Concat(UInt32 value1, UInt32 value2, char delimiter)
 		{
 			ByteBuffer80	s;
 			byte*			p;
@@ -780,20 +780,20 @@ namespace System.Iec61131Lib
 			p1 = (byte*) &s + 50;
 			p = ToDecimal(p1, value1);
 			Append(p, (int)(p1 - p));
-			Append((byte)delimeter, 1);
+			Append((byte)delimiter, 1);
 			p = ToDecimal(p1, value2);
 			Append(p, (int)(p1 - p));
 		}
 
 		// Join 3 unsigned dwords with a delimiter
-		public unsafe void	Concat(UInt32 value1, UInt32 value2, UInt32 value3, char delimeter)
+		public unsafe void	Concat(UInt32 value1, UInt32 value2, UInt32 value3, char delimiter)
 		{
 			ByteBuffer80	s;
 			byte*			p;
 			byte*			p1;
 
-			Concat(value1, value2, delimeter);
-			Append((byte)delimeter, 1);
+			Concat(value1, value2, delimiter);
+			Append((byte)delimiter, 1);
 
 			s = new ByteBuffer80();
 			p1 = (byte*) &s + 50;
@@ -802,11 +802,11 @@ namespace System.Iec61131Lib
 		}
 
 		// Join 4 unsigned dowards to two groups of 2 dwords, separated by a delimiter
-		public void	Concat(UInt32 value1, UInt32 value2, UInt32 value3, UInt32 value4, char delimeter)
+		public void	Concat(UInt32 value1, UInt32 value2, UInt32 value3, UInt32 value4, char delimiter)
 		{
-			Concat(value1, value2, delimeter);
-			Append((byte)delimeter, 1);
-			Concat(value3, value4, delimeter);
+			Concat(value1, value2, delimiter);
+			Append((byte)delimiter, 1);
+			Concat(value3, value4, delimiter);
 		}
 
 		/// <summary>

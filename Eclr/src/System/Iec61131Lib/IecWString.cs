@@ -1151,7 +1151,7 @@ namespace System.Iec61131Lib
         /// "192.168". Digits are built backwards from offset 50 of an 80-char scratch buffer, which
         /// is enough for any uint.
         /// </summary>
-        public void Concat(uint value1, uint value2, char delimeter)
+        public void Concat(uint value1, uint value2, char delimiter)
         {
             unsafe
             {
@@ -1159,7 +1159,7 @@ namespace System.Iec61131Lib
                 char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* pToken = ToDecimal(pBuffer, value1);
                 Append(pToken, (ushort)(pBuffer - pToken));
-                Append(delimeter, 1);
+                Append(delimiter, 1);
                 pToken = ToDecimal(pBuffer, value2);
                 Append(pToken, (ushort)(pBuffer - pToken));
             }
@@ -1168,12 +1168,12 @@ namespace System.Iec61131Lib
         /// <summary>
         /// Adds a third value after the two-value form. Four values are done as two pairs.
         /// </summary>
-        public void Concat(uint value1, uint value2, uint value3, char delimeter)
+        public void Concat(uint value1, uint value2, uint value3, char delimiter)
         {
             unsafe
             {
-                Concat(value1, value2, delimeter);
-                Append(delimeter, 1);
+                Concat(value1, value2, delimiter);
+                Append(delimiter, 1);
                 CharBuffer80 valueBuffer = default(CharBuffer80);
                 char* pBuffer = ((char*)&valueBuffer) + 50;
                 char* pToken = ToDecimal(pBuffer, value3);
@@ -1181,13 +1181,13 @@ namespace System.Iec61131Lib
             }
         }
 
-        public void Concat(uint value1, uint value2, uint value3, uint value4, char delimeter)
+        public void Concat(uint value1, uint value2, uint value3, uint value4, char delimiter)
         {
             unsafe
             {
-                Concat(value1, value2, delimeter);
-                Append(delimeter, 1);
-                Concat(value3, value4, delimeter);
+                Concat(value1, value2, delimiter);
+                Append(delimiter, 1);
+                Concat(value3, value4, delimiter);
             }
         }
 
